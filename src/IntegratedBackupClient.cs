@@ -787,11 +787,9 @@ namespace dradaria.agent.IntegratedBackupMaintenance
                         Version InstallerVersion = new Version(myInfo.FileVersion);
                         
                         Logger.TraceFormat("Launching executable with version: [ {0} ]", InstallerVersion.ToString());
-                        // System.Version equality compares every part, including unset ones. A
-                        // FileVersion of 5.0.1897 selects the Seventeen arguments, but 5.0.1897.0
-                        // or any later build does not: it is not equal to this three-part value
-                        // and falls through to the Sixteen argument set.
-                        if (InstallerVersion == D2D17Version)
+                        // 5.0.1897, 5.0.1897.0 and any later build select the Seventeen arguments;
+                        // anything older gets the Sixteen argument set.
+                        if (InstallerVersion >= D2D17Version)
                             d2dSupportedVersion = D2DClientFactory.SupportedVersion.Seventeen;
                         else
                             d2dSupportedVersion = D2DClientFactory.SupportedVersion.Sixteen;

@@ -711,13 +711,13 @@ namespace dradaria.agent.IntegratedBackupMaintenance
         }
 
         /// <summary>
-        /// Looks under the 64-bit uninstall key for the entry whose DisplayName matches, then reads
-        /// its InstallDate.
+        /// Looks under the 64-bit uninstall key for the entry whose DisplayName is the managed
+        /// family's, then reads its InstallDate.
         /// </summary>
         private string getD2DInstallDateFromRegistry()
         {
             string installDateToken = RegistryUtil.GetDataBy_KeyValueNameAndValueData64(RegistryUtil.Hive.HKEY_LOCAL_MACHINE,
-                                    "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall", "DisplayName", "CA ARCserve D2D", "InstallDate");
+                                    "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Uninstall", "DisplayName", IntegratedBackupClient.Instance.GetDisplayName(), "InstallDate");
             if (String.IsNullOrEmpty(installDateToken))
             {
                 // When there is no install date entry, today's date is used.
