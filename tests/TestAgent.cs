@@ -26,9 +26,22 @@ namespace IntegratedBackupMaintenance.Tests
 
         static TestAgent()
         {
+            // The test runner's app domain names its base without the trailing separator that an
+            // agent's own process has, and the module appends file names to it directly.
+            AppDomainSetup setup = (AppDomainSetup)typeof(AppDomain).GetProperty("SetupInformationNoCopy", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(AppDomain.CurrentDomain);
+            if (!setup.ApplicationBase.EndsWith(Path.DirectorySeparatorChar.ToString()))
+            {
+                setup.ApplicationBase += Path.DirectorySeparatorChar;
+            }
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(RunFolder, "registry"));
             Environment.SetEnvironmentVariable("ProgramFiles", ProgramFiles);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(RunFolder, "home"));
+            log4net.Config.BasicConfigurator.Configure(new log4net.Appender.FileAppender
+            {
+                File = Path.Combine(RunFolder, "tests.log"),
+                AppendToFile = false,
+                Layout = new log4net.Layout.PatternLayout("%date %-5level %logger - %message%newline")
+            });
             IntegratedBackupMaint.Instance.Start();
         }
 
