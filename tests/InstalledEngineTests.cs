@@ -57,13 +57,15 @@ namespace IntegratedBackupMaintenance.Tests
             TestAgent.Set(profile, "backupShareUserName", "");
             TestAgent.Set(profile, "backupSharePassword", "");
             TestAgent.Set(profile, "backupShareURL", "/no/such/share");
+            TestAgent.Set(profile, "Profile.FileCopy.Destinition.ToCloud", "true");
+            TestAgent.Set(profile, "Profile.FileCopy.Destinition.Cloud.vendorUrl", "not a url");
             string applied = File.ReadAllText(Settings);
 
             TestAgent.Push(profile);
             TestAgent.Cycle();
 
             string error = TestAgent.Error(Action.ApplyingConfig);
-            Assert.Contains("Backup destination username is not set$$$$$Backup destination password is not set$$$$$Backup Manager validation failed for backup destination: Destination /no/such/share is not reachable", error);
+            Assert.Contains("Backup destination username is not set$$$$$Backup destination password is not set$$$$$Backup Manager validation failed for backup destination: Destination /no/such/share is not reachable$$$$$Backup Manager validation failed for Cloud Configuration", error);
             Assert.Equal(applied, File.ReadAllText(Settings));
         }
 

@@ -25,7 +25,7 @@ namespace dradaria.agent.framework
     {
         public static StatusMachine Instance { get; } = new StatusMachine();
 
-        public AgentStatus Status { get; set; } = AgentStatus.AGENT_RUNNING;
+        public AgentStatus Status { get; } = AgentStatus.AGENT_RUNNING;
     }
 
     /// <summary>
