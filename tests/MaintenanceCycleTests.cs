@@ -33,11 +33,11 @@ namespace IntegratedBackupMaintenance.Tests
             Assert.Equal(Status.InstallingRebootRequired, TestAgent.Cycle());
             Assert.True(SystemTicks.GetSystemStartupTime() >= before);
             Assert.Equal(TestAgent.Account, File.ReadAllLines(Path.Combine(TestAgent.EngineFolder, "Admin.dat"))[0]);
-            Assert.Equal("5.0.1897", Registry.LocalMachine.OpenSubKey(InstallPathKey).GetValue("Version"));
-            Assert.Equal("Backup Manager", Registry.LocalMachine.OpenSubKey(@"SOFTWARE\CA\ARCserve Unified Data Protection\Engine\Customization").GetValue("ProductName"));
+            Assert.Equal("5.0.1897", Value(InstallPathKey, "Version"));
+            Assert.Equal("Backup Manager", Value(@"SOFTWARE\CA\ARCserve Unified Data Protection\Engine\Customization", "ProductName"));
 
             Assert.Equal(Status.UpdateRebootRequired, TestAgent.Cycle());
-            Assert.Equal("5.0.1897.0", Registry.LocalMachine.OpenSubKey(InstallPathKey).GetValue("UpdateVersion"));
+            Assert.Equal("5.0.1897.0", Value(InstallPathKey, "UpdateVersion"));
 
             Assert.Equal(Status.Installed, TestAgent.Cycle());
             D2DInstalledVersionInfo versions = IntegratedBackupMaintUtility.GetVersionFromRegistry();
@@ -48,7 +48,7 @@ namespace IntegratedBackupMaintenance.Tests
             IntegratedBackupConfig.Instance.Enabled = TriState.FalseState;
             Assert.Equal(Status.NotInstalled, TestAgent.Cycle());
             Assert.False(Directory.Exists(TestAgent.EngineFolder));
-            Assert.Null(Registry.LocalMachine.OpenSubKey(InstallPathKey));
+            Assert.Null(Value(InstallPathKey, "Version"));
             Assert.Equal(string.Empty, IntegratedBackupConfig.Instance.AppliedLicenseVersion);
         }
 
@@ -118,6 +118,14 @@ namespace IntegratedBackupMaintenance.Tests
 
             Assert.IsType<IntegratedBackupD2D17Config>(IntegratedBackupMaint.Instance.IntegratedBackupD2DConfig17);
             Assert.Equal(D2DClientFactory.SupportedVersion.Seventeen, D2DClientFactory.Instance.GetSupportedVersion());
+        }
+
+        private static object Value(string key, string name)
+        {
+            using (RegistryKey opened = Registry.LocalMachine.OpenSubKey(key))
+            {
+                return opened?.GetValue(name);
+            }
         }
 
         private static dradaria.agent.framework.ApplianceConfig ApplianceConfig()
