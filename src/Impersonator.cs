@@ -519,8 +519,8 @@ namespace dradaria.agent.IntegratedBackupMaintenance
                             return rc;
                         }
 
-                        MonitorProcessStatus(timeout, ref rc); //Polling for the process to leave "running" state, rc will indicate if successful. boolean indicates timeout occured.
-                        int rcAfterWaitForExit = rc;
+                        bool timedOut = MonitorProcessStatus(timeout, ref rc); //Polling for the process to leave "running" state, rc will indicate if successful. boolean indicates timeout occured.
+                        int rcAfterWaitForExit = timedOut ? TIMEOUT_ERROR_CODE : rc;
 
                         //Cleanup
                         try

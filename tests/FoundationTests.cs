@@ -52,7 +52,20 @@ namespace IntegratedBackupMaintenance.Tests
             {
                 Assert.True(impersonator.ImpersonateValidUser(TestAgent.Account, null, "any"));
                 string output = null;
-                Assert.Equal(258, impersonator.GenericLaunch(1, "127.0.0.1", "/bin/sleep", "2", 0, ref output, Logger));
+                Assert.Equal(258, impersonator.GenericLaunch(1, "127.0.0.1", "/bin/sleep", "300", 1, ref output, Logger));
+            }
+            Assert.DoesNotContain(Directory.GetDirectories("/proc"), dir => CommandLine(dir) == "/bin/sleep\0" + "300\0");
+        }
+
+        private static string CommandLine(string procDir)
+        {
+            try
+            {
+                return File.ReadAllText(Path.Combine(procDir, "cmdline"));
+            }
+            catch (Exception)
+            {
+                return null;
             }
         }
         #endregion

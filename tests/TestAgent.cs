@@ -36,6 +36,8 @@ namespace IntegratedBackupMaintenance.Tests
             Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", Path.Combine(RunFolder, "registry"));
             Environment.SetEnvironmentVariable("ProgramFiles", ProgramFiles);
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(RunFolder, "home"));
+            // Where Process.Start finds the taskkill.exe stand-in built beside the module.
+            Environment.SetEnvironmentVariable("PATH", AppDomain.CurrentDomain.BaseDirectory + Path.PathSeparator + Environment.GetEnvironmentVariable("PATH"));
             log4net.Config.BasicConfigurator.Configure(new log4net.Appender.FileAppender
             {
                 File = Path.Combine(RunFolder, "tests.log"),

@@ -83,21 +83,32 @@ namespace dradaria.agent.framework.util
     }
 
     /// <summary>
-    /// When the machine last started: from the uptime, or the moment the reboot stand-in last
-    /// restarted it.
+    /// When the machine last started: the later of its real start, from the uptime, and the moment
+    /// the reboot stand-in last restarted it, kept in the registry so that it lasts across runs.
     /// </summary>
     public static class SystemTicks
     {
-        private static DateTime? m_restartedAt;
+        private const string RestartKey = @"HKEY_LOCAL_MACHINE\SOFTWARE\dradaria\agent\Reboot";
+        private const string RestartValue = "StandInRestartTime";
 
         public static DateTime GetSystemStartupTime()
         {
-            return m_restartedAt ?? DateTime.Now.AddMilliseconds(-(Environment.TickCount & int.MaxValue));
+            DateTime started = DateTime.Now.AddMilliseconds(-(Environment.TickCount & int.MaxValue));
+            object restartedAt = Registry.GetValue(RestartKey, RestartValue, null);
+            if (restartedAt != null)
+            {
+                DateTime restarted = DateTime.FromBinary(Convert.ToInt64(restartedAt));
+                if (restarted > started)
+                {
+                    return restarted;
+                }
+            }
+            return started;
         }
 
         internal static void Restarted()
         {
-            m_restartedAt = DateTime.Now;
+            Registry.SetValue(RestartKey, RestartValue, DateTime.Now.ToBinary(), RegistryValueKind.QWord);
         }
     }
 }
