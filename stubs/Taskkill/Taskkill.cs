@@ -1,6 +1,6 @@
 // Stand-in for Windows' taskkill.exe, for the form the module calls: `taskkill /F /PID <id> [/T]`
-// ends that process and, with /T, its child processes, found in /proc. Exits 0, or 128 when no
-// process has that id.
+// ends that process and, with /T, its child processes, found in /proc. Exits 0, or 128 when that
+// process can't be found or ended.
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -29,23 +29,14 @@ namespace Taskkill
                     tree = true;
                 }
             }
-            try
-            {
-                Process.GetProcessById(pid).Dispose();
-            }
-            catch (ArgumentException)
-            {
-                Console.Error.WriteLine("ERROR: The process \"{0}\" not found.", pid);
-                return ExitNotFound;
-            }
-            Kill(pid, tree);
-            return ExitSuccess;
+            return Kill(pid, tree) ? ExitSuccess : ExitNotFound;
         }
 
         /// <summary>
         /// Ends the process and, with tree, its children, listed first: its end hands them on to another parent.
+        /// False when the process can't be found or ended.
         /// </summary>
-        private static void Kill(int pid, bool tree)
+        private static bool Kill(int pid, bool tree)
         {
             List<int> children = new List<int>();
             foreach (string dir in tree ? Directory.GetDirectories("/proc") : new string[0])
@@ -56,6 +47,7 @@ namespace Taskkill
                     children.Add(child);
                 }
             }
+            bool killed = false;
             try
             {
                 using (Process process = Process.GetProcessById(pid))
@@ -63,6 +55,7 @@ namespace Taskkill
                     process.Kill();
                 }
                 Console.WriteLine("SUCCESS: The process with PID {0} has been terminated.", pid);
+                killed = true;
             }
             catch (Exception e)
             {
@@ -72,6 +65,7 @@ namespace Taskkill
             {
                 Kill(child, true);
             }
+            return killed;
         }
 
         /// <summary>
