@@ -85,8 +85,8 @@ namespace dradaria.agent.IntegratedBackupMaintenance
             this.AddErrorCodes();
             this.exitCode = exitCode;
             this.errorCodes.TryGetValue(exitCode, out this.exitMessage);
-            this.standardOutput = "";
-            this.errorOutput = "";
+            this.standardOutput = standardOutput;
+            this.errorOutput = errorOutput;
             this.completed = true;
             this.pid = -1;
         }

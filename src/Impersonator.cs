@@ -136,6 +136,7 @@ namespace dradaria.agent.IntegratedBackupMaintenance
                     {
                         tempWindowsIdentity = new WindowsIdentity(_TokenDuplicate);
                         ImpersonationContext = tempWindowsIdentity.Impersonate();
+                        tempWindowsIdentity.Dispose();
                         if (ImpersonationContext != null)
                         {
                             _Impersonated = true;
@@ -170,9 +171,10 @@ namespace dradaria.agent.IntegratedBackupMaintenance
         System.Security.Principal.WindowsImpersonationContext ImpersonationContext;
 
         /// <summary>
-        /// Closes both token handles and then reverts the thread. Close failures are only logged
-        /// and do not stop the revert. It is also run from Dispose and the finalizer, so it can be
-        /// called repeatedly.
+        /// Closes both token handles, forgets them and then reverts the thread, so GenericLaunch
+        /// refuses until the next ImpersonateValidUser. Close failures are only logged and do not
+        /// stop the revert. It is also run from Dispose and the finalizer, so it can be called
+        /// repeatedly.
         /// </summary>
         public void UndoImpersonation()
         {
@@ -190,10 +192,13 @@ namespace dradaria.agent.IntegratedBackupMaintenance
                     logger.ErrorFormat("CloseHandle Failed: {0}", Marshal.GetLastWin32Error());
                 }
             }
+            _TokenDuplicate = IntPtr.Zero;
+            _Token = IntPtr.Zero;
             if (ImpersonationContext != null)
                 ImpersonationContext.Undo();
 
             ImpersonationContext = null;
+            _Impersonated = false;
         }
 
         /// <summary>

@@ -87,7 +87,7 @@ class InstallOrUpgradeEvaluator
              Version CurrentVersion = IntegratedBackupDownloader.Instance.GetPatchSISVersion();
              if(logger.IsInfoEnabled) logger.InfoFormat("Current PatchVersion from SIS: {0}",CurrentVersion);
              // A null patch version on SIS means there is no patch.
-             if (CurrentVersion != null && (!(currentlyInstalledVersion.Equals(CurrentVersion))))
+             if (CurrentVersion != null && (!(currentlyInstalledUpdateVersion.Equals(CurrentVersion))))
              {
                  return true;
              }
@@ -236,7 +236,7 @@ class InstallOrUpgradeEvaluator
                      {
                          retValue = "MAININSTALLER";
                      }
-                     else if (currentlyInstalledVersion.Build < currentVersion.Build)
+                     else if (currentVersion != null && currentlyInstalledVersion.Major == currentVersion.Major && currentlyInstalledVersion.Minor == currentVersion.Minor && currentlyInstalledVersion.Build < currentVersion.Build)
                      {
                          retValue = "MAININSTALLER";
                      }
@@ -297,9 +297,10 @@ class InstallOrUpgradeEvaluator
                      logger.InfoFormat("{0}(): {1} :{2}, {3}:{4}", "GetComponentVersionOnCatalogMatched", "Update Component Version Available In Catalog", componentVersionFromUpdateCatalog, "FileID", "Update");
                  if (!String.IsNullOrEmpty(componentVersionFromUpdateCatalog))
                  {
-                     // These two parses sit outside the try below and throw on a malformed value.
+                     // These two parses sit outside the try below and throw on a malformed value. A
+                     // missing installer entry counts as 0.0.0.0, so the update version is taken.
                      Version componentVersionFromUpdateCatalogVersion = new Version(componentVersionFromUpdateCatalog);
-                     Version componentVersionFromInstallerCatalogVersion = new Version(componentVersionFromInstallerCatalog);
+                     Version componentVersionFromInstallerCatalogVersion = new Version(String.IsNullOrEmpty(componentVersionFromInstallerCatalog) ? "0.0.0.0" : componentVersionFromInstallerCatalog);
                      if (componentVersionFromUpdateCatalogVersion.CompareTo(componentVersionFromInstallerCatalogVersion) > 0)
                          componentVersionFromInstallerCatalog = componentVersionFromUpdateCatalog;
                  }

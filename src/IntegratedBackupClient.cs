@@ -2316,6 +2316,7 @@ namespace dradaria.agent.IntegratedBackupMaintenance
                     {
                         myUninstallCommandString = myValue.ToString();
                     }//if(myValue != null)
+                    d2dKey.Close();
                 }//if(d2dKey != null)
             }//try
             catch (Exception registryEx)

@@ -285,13 +285,17 @@ namespace dradaria.agent.IntegratedBackupMaintenance
         }
 
         /// <summary>
-        /// Held in memory only, so it starts empty after each restart; the getter reads without the
-        /// lock.
+        /// Held in memory only, so it starts empty after each restart.
         /// </summary>
         public DateTime? LastNewInstallationInfoAvailableTime
         {
-            get =>
-                this.lastNewInstallationInfoAvailableTime;
+            get
+            {
+                lock (this.lockLastNewInstallationInfoAvailableTime)
+                {
+                    return this.lastNewInstallationInfoAvailableTime;
+                }
+            }
             set
             {
                 lock (this.lockLastNewInstallationInfoAvailableTime)

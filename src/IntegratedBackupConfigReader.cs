@@ -553,7 +553,7 @@ namespace dradaria.agent.IntegratedBackupMaintenance
                         PropertyInfo[] deviceOverrideFileCopySourcePropertyInfo = typeof(FileCopySourceOverwrites).GetProperties();
                         SingleValueConfigItem[] deviceOverrideFileCopySourceSingleValueItems = deviceOverrideFileCopySourceHolder.getSingleValueItems();
 
-                        if (deviceOverrideFileCopySource != null)
+                        if (deviceOverrideFileCopySourceSingleValueItems != null)
                         {
                             string sectionName = "DEVICE OVERRITES: File Copy Source";
                             ProcessSingleValueItems(sectionName, deviceOverrideFileCopySourceSingleValueItems, deviceOverrideFileCopySourcePropertyInfo, deviceOverrideFileCopySource);
@@ -609,14 +609,12 @@ namespace dradaria.agent.IntegratedBackupMaintenance
                             profile = tempProfile;
                             profileIsApplicable = true;
                             logger.Info("IntegratedBackupSettingsReader: *** NOTE *** Received consecutive profile. Changes will be applied.");
-                            SubmitD2DConfigToMaintForProcessing(profile);
                         }
                         else if (!IntegratedBackupConfig.Instance.IsProfileApplied)
                         {
                             profile = tempProfile;
                             profileIsApplicable = true;
                             logger.Info("IntegratedBackupSettingsReader:  *** NOTE ***  Profile has failed to apply. Submitting the profile again to be applied.");
-                            SubmitD2DConfigToMaintForProcessing(profile);
                         }
                         else
                         {
@@ -624,9 +622,8 @@ namespace dradaria.agent.IntegratedBackupMaintenance
                         }
                     }
 
-                    // The changed and failed-apply branches have already submitted through the
-                    // older client. An applicable profile is therefore submitted a second time
-                    // here, possibly through the version 17 client.
+                    // An applicable profile is submitted once, through the client the appliance
+                    // and the engine family call for.
                     if (profileIsApplicable)
                     {
                         if (applianceVersion <= maxLegacyVersion)
@@ -778,9 +775,9 @@ namespace dradaria.agent.IntegratedBackupMaintenance
 
                         // The shape of the policy is chosen by attribute count. A policy with more
                         // attributes than the base Policy keys is read as PolicyDeleteSources.
-                        // This indexes policySingleValueItem before the null check below, so a
-                        // null or empty result throws.
-                        if (((ConfigItem)policySingleValueItem[0]).getAttributes().Count <= new Policy().policySettingsKeys.Count)
+                        // A policy without single value items takes the base Policy shape and is
+                        // added without its settings below.
+                        if (policySingleValueItem == null || ((ConfigItem)policySingleValueItem[0]).getAttributes().Count <= new Policy().policySettingsKeys.Count)
                         {
                             policyPropertyInfos = typeof(Policy).GetProperties();
                             genericPolicyObject = new Policy();

@@ -67,8 +67,10 @@ namespace IntegratedBackupMaintenance.Tests
 
             T_Config[] changed = TestAgent.SampleProfile();
             TestAgent.Set(changed, "pattern", "*.docx");
+            IntegratedBackupConfigReader.Instance.IntegratedBackupD2DConfigCached = null;
             TestAgent.Push(changed);
             Assert.Equal("*.docx", Handed().ArchiveConfig.ArchiveSourceConfigs[0].ArchiveSrcFiltersConfig[0].Pattern);
+            Assert.Null(IntegratedBackupConfigReader.Instance.IntegratedBackupD2DConfigCached);
         }
 
         [Fact]

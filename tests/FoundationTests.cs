@@ -30,6 +30,9 @@ namespace IntegratedBackupMaintenance.Tests
                 int rc = impersonator.GenericLaunch(1, "127.0.0.1", "/bin/sh", "-c \"echo launched; exit 3\"", 60, ref output, Logger);
                 Assert.Equal(3, rc);
                 Assert.Equal("launched", output);
+
+                impersonator.UndoImpersonation();
+                Assert.Throws<Exception>(() => impersonator.GenericLaunch(1, "127.0.0.1", "/bin/true", "", 60, ref output, Logger));
             }
         }
 
@@ -133,6 +136,9 @@ namespace IntegratedBackupMaintenance.Tests
         {
             Assert.Equal("Fatal error occurred during installation.", new ActionResult(1603, "", "").ExitMessage);
             Assert.Null(new ActionResult(4242, "", "").ExitMessage);
+            ActionResult withOutput = new ActionResult(0, "installed", "warning");
+            Assert.Equal("installed", withOutput.StandartOutput);
+            Assert.Equal("warning", withOutput.ErrorOutput);
         }
     }
 }

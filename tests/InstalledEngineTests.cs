@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Xml.Serialization;
 using dradaria.agent.framework;
 using dradaria.agent.framework.rpc;
@@ -33,11 +34,7 @@ namespace IntegratedBackupMaintenance.Tests
             Assert.Contains("<Destination>/tmp</Destination>", File.ReadAllText(Settings));
             Assert.Null(TestAgent.Error(Action.ApplyingConfig));
 
-            T_Config component;
-            using (FileStream stream = File.OpenRead(ComponentStatus))
-            {
-                component = ((T_Config[])new XmlSerializer(typeof(T_Config[])).Deserialize(stream))[0];
-            }
+            T_Config component = SentComponent();
             Assert.Equal("BackupManager", component.key1);
             Assert.Equal("17.0.1897.1", TestAgent.Find(component.complexValues, "Version").values[0]);
             Assert.Equal("5.0.1897.0", TestAgent.Find(component.complexValues, "DisplayVersion").values[0]);
@@ -48,6 +45,33 @@ namespace IntegratedBackupMaintenance.Tests
             TestAgent.Cycle();
             Assert.False(File.Exists(ComponentStatus));
             Assert.Equal(submitted, File.GetLastWriteTimeUtc(Settings));
+
+            // An installer on the catalog below the installed one, or one without a version,
+            // reinstalls nothing, and the installed update still gives the component version.
+            string catalog = Path.Combine(TestAgent.ServerFolder, ServerProxy.CatalogFileName);
+            string original = File.ReadAllText(catalog);
+            try
+            {
+                foreach (string installer in new[] { "$1<Version>4.0.2000.0</Version>", "$1" })
+                {
+                    File.WriteAllText(catalog, Regex.Replace(original, @"(<FileId>Installer</FileId><Platform>x\d\d</Platform>)<Version>[^<]*</Version>", installer));
+                    TestAgent.SetField(IntegratedBackupClient.Instance, "LastComponentStatusUpdateValue", "0.0.0.0");
+                    Assert.Equal(IntegratedBackupMaint.IntegratedBackupInstallationStatus.Installed, TestAgent.Cycle());
+                    Assert.Equal("17.0.1897.1", TestAgent.Find(SentComponent().complexValues, "Version").values[0]);
+                }
+            }
+            finally
+            {
+                File.WriteAllText(catalog, original);
+            }
+        }
+
+        private static T_Config SentComponent()
+        {
+            using (FileStream stream = File.OpenRead(ComponentStatus))
+            {
+                return ((T_Config[])new XmlSerializer(typeof(T_Config[])).Deserialize(stream))[0];
+            }
         }
 
         [Fact]
